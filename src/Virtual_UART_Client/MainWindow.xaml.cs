@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using System.Windows;
 using Windows.Devices.Bluetooth;
@@ -89,7 +90,7 @@ namespace Virtual_UART_Client
         /// <summary>
         /// Button to search and connect processing of peripheral device
         /// </summary>
-        private void ButtonConnect_Click(object sender, RoutedEventArgs e)
+        private async void ButtonConnect_Click(object sender, RoutedEventArgs e)
         {
             // Enable the Connect button again after the process is finished 
             viewModel.button_connect_isenabled = false;
@@ -110,11 +111,11 @@ namespace Virtual_UART_Client
                 viewModel.button_log_isenabled = false;
                 viewModel.button_file_isenabled = false;
                 viewModel.button_send_isenabled = false;
-                // SendDco is async void and is not awaited. Disconnect runs right after it starts,
-                // so the write can still be pending when the device is disposed.
-                SendDco();
+                // The DCO write is finished before the device is disposed.
+                await SendDco();
 
                 Disconnect();
+                viewModel.textbox_status = "Not connected.";
             }
         }
 
@@ -133,6 +134,24 @@ namespace Virtual_UART_Client
             // A period of 0 makes this a one-shot timer that fires once after the timeout, in
             // milliseconds.
             timer = new System.Threading.Timer(tcb, null, timeout, 0);
+        }
+
+        /// <summary>
+        /// Scan stop
+        /// </summary>
+        private void AdvertisementWatcher_Stop()
+        {
+            advertisementWatcher.Received -= AdvertisementWatcher_Received;
+            advertisementWatcher.Stop();
+            advertisementWatcher = null;
+
+            // A found device is connected, and the timeout no longer fires. From the timeout
+            // callback nothing is connected.
+            if (isFoundVuartDevice)
+            {
+                timer.Change(-1, -1);
+                Connect();
+            }
         }
 
         /// <summary>
@@ -236,9 +255,8 @@ namespace Virtual_UART_Client
                         }
                         catch (Exception ex)
                         {
-                            // An exception here leaves the status at Success. The tail of the
-                            // method then neither reports a failure nor disconnects.
                             MessageBox.Show(ex.ToString(), "CCCD Write Error.");
+                            connectionProcessStatus = ConnectionProcessStatus.CCCDError;
                         }
                     }
                     else
@@ -294,6 +312,36 @@ namespace Virtual_UART_Client
             {
                 bluetoothLeConnectedDevice.Dispose();
             }
+
+            // Every way out of a connection forgets it and makes Connect usable again.
+            bluetoothLeConnectedDevice = null;
+            gattPrimaryService = null;
+            characteristicIndicate = null;
+            characteristicWrite = null;
+            viewModel.textbox_bdaddress = "";
+            viewModel.button_connect_content = "Connect";
+            viewModel.button_connect_isenabled = true;
+            viewModel.button_send_isenabled = false;
+        }
+
+        /// <summary>
+        /// Connection lost, for example when the peripheral is switched off
+        /// </summary>
+        /// <param name="sender">Device</param>
+        /// <param name="args">Event argument</param>
+        private void ConnectionStatusChanged(BluetoothLEDevice sender, object args)
+        {
+            // Handled on the UI thread like the Disconnect button. A device that was already
+            // released is no longer bluetoothLeConnectedDevice, so its late event does nothing.
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if ((sender == bluetoothLeConnectedDevice)
+                 && (sender.ConnectionStatus == BluetoothConnectionStatus.Disconnected))
+                {
+                    Disconnect();
+                    viewModel.textbox_status = "Not connected.";
+                }
+            }));
         }
 
         /// <summary>
@@ -336,18 +384,18 @@ namespace Virtual_UART_Client
                             // The text before CR LF is decoded as ASCII, so bytes above 0x7F are
                             // turned into '?'. The line is appended to the same per-device file
                             // that OutCfg writes.
-                            str_rts = Encoding.ASCII.GetString(rxbuf, 0, iRcvNum-2);            /*受信データ*/
+                            string str_line = Encoding.ASCII.GetString(rxbuf, 0, iRcvNum-2);            /*受信データ*/
 
                             string txtFileName = $"CFG_{myDevice.BluetoothDeviceAddrss_string}.TXT";
                             // StreamWriterのインスタンス化情にパスを指定
                             using (StreamWriter writer = new StreamWriter(Path.Combine(Directory.GetCurrentDirectory(), txtFileName), true))
                             {
                                 // テキストを書き込み
-                                writer.WriteLine(str_rts);
+                                writer.WriteLine(str_line);
                             }
                             // CR LF is put back only for the on-screen text, so each received line
                             // shows on its own line. The file gets its line break from WriteLine.
-                            str_rts += "\x0D\x0A";
+                            str_rts += str_line + "\x0D\x0A";
                             iRcvNum = -1;
                         }
                     }
@@ -377,9 +425,6 @@ namespace Virtual_UART_Client
                     {
                         ucRcvMode = rcvmod.RCVMOD_DATA;
                         iRcvNum = 0;
-                        // This extra step also skips the byte right after 0x03. Text storage
-                        // therefore starts two bytes past the 0xAD.
-                        i++;
                     }
                     else if (receiveBuf[i] == 0x02)
                     {
@@ -395,8 +440,7 @@ namespace Virtual_UART_Client
                 }
             }
 
-            // If several lines end in one indication, only the last one is shown. Every one of
-            // them is still written to the file.
+            // Every line that ended in this indication is shown.
             if (str_rts.Equals("") == false)
             {
                 // Indication events arrive off the UI thread, so the text box is updated through
@@ -412,7 +456,7 @@ namespace Virtual_UART_Client
         /// <summary>
         /// Send the Control command
         /// </summary>
-        private async void SendDco()
+        private async Task SendDco()
         {
             // 0xAD starts a frame and 0x02 is the mode byte. The same 0xAD, 0x02 pair is ignored
             // when it is received.
