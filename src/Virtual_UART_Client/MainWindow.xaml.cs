@@ -206,15 +206,14 @@ namespace Virtual_UART_Client
             {
                 // Get Service
                 GattDeviceServicesResult result = await bluetoothLeConnectedDevice.GetGattServicesForUuidAsync(UUID_VUART_SERVICE);
-                if (result.Status == GattCommunicationStatus.Success)
+                if ((result.Status == GattCommunicationStatus.Success) && (result.Services.Count > 0))
                 {
-                    // A successful result is taken to hold at least one service, and the first one
-                    // is used.
+                    // The first service found is used.
                     gattPrimaryService = result.Services[0];
 
                     // Get Indication Characteristic
                     GattCharacteristicsResult characteristicsResult = await result.Services[0].GetCharacteristicsForUuidAsync(UUID_VUART_INDICATION);
-                    if (characteristicsResult.Status == GattCommunicationStatus.Success)
+                    if ((characteristicsResult.Status == GattCommunicationStatus.Success) && (characteristicsResult.Characteristics.Count > 0))
                     {                        
                         // The indication handler is registered before the CCCD write, so data sent
                         // right after notifications are enabled is not missed.
@@ -225,10 +224,14 @@ namespace Virtual_UART_Client
 
                         // Get Write Characteristic
                         characteristicsResult = await result.Services[0].GetCharacteristicsForUuidAsync(UUID_VUART_WRITE);
-                        if (characteristicsResult.Status == GattCommunicationStatus.Success)
+                        if ((characteristicsResult.Status == GattCommunicationStatus.Success) && (characteristicsResult.Characteristics.Count > 0))
                         {
                             // Store characteristics for use every time you send them
                             characteristicWrite = characteristicsResult.Characteristics[0];
+                        }
+                        else
+                        {
+                            connectionProcessStatus = ConnectionProcessStatus.CharacteristicError;
                         }
 
                         // CCCD Write
@@ -287,6 +290,10 @@ namespace Virtual_UART_Client
             else if (connectionProcessStatus != ConnectionProcessStatus.Success)
             {
                 Disconnect();
+                if (connectionProcessStatus == ConnectionProcessStatus.CharacteristicError)
+                {
+                    viewModel.textbox_status = "Connection failed.";
+                }
             }
         }
 
@@ -448,8 +455,8 @@ namespace Virtual_UART_Client
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     // Display the received character string in the Text area.
-                    TextBoxReceive.ScrollToEnd();
                     viewModel.textbox_receive_text += str_rts;
+                    TextBoxReceive.ScrollToEnd();
                 }));
             }
         }
