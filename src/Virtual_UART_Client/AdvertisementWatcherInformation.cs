@@ -20,7 +20,7 @@ namespace Virtual_UART_Client
 		{
 			BluetoothDeviceAddrss_string = null;
 			Name = null;
-			ServiceUuid = new Guid("00000000-0000-0000-0000-000000000000");
+			ServiceUuid = Guid.Empty;
 			BluetoothDeviceAddrss_ulong = 0;
 		}
 	}

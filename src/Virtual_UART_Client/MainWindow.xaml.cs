@@ -379,9 +379,7 @@ namespace Virtual_UART_Client
                     rxbuf[iRcvNum] = receiveBuf[i];
                     iRcvNum++;
 
-                    // Line mode is the mode whose underlying value is 0. Any other mode that is
-                    // not RCVMOD_CFG stores bytes but never completes a frame.
-                    if ((int)ucRcvMode == 0)
+                    if (ucRcvMode == rcvmod.RCVMOD_DATA)
                     {
                         // not special scence
                         if ((iRcvNum > 1)
